@@ -33,6 +33,19 @@ namespace FeatureTouchAndDim.Tests
             return model;
         }
 
+        /// <summary>
+        /// A model set to a fixed brown-out level with ignore toggle limits and enabled on.
+        /// </summary>
+        private TouchAndDimViewModelData ConfiguredModel(int version, int brownOutLevel)
+        {
+            TouchAndDimViewModelData model = Model(version);
+            model.BrownOutLevel.Value = brownOutLevel;
+            model.UseLastKnownLevel.Value = false;
+            model.IgnoreToggleLimits.Value = true;
+            model.FeatureEnabled = true;
+            return model;
+        }
+
         private FeatureDataHandlerBase Handler(TouchAndDimViewModelData model)
         {
             FeatureDataHandlerBase handler = plugin.GetDataHandler(model);
@@ -108,11 +121,7 @@ namespace FeatureTouchAndDim.Tests
         [Fact]
         public void WriteOfVersion2SendsCommandEntries()
         {
-            TouchAndDimViewModelData model = Model(2);
-            model.BrownOutLevel.Value = 2;
-            model.UseLastKnownLevel.Value = false;
-            model.IgnoreToggleLimits.Value = true;
-            FeatureDataHandlerBase handler = Handler(model);
+            FeatureDataHandlerBase handler = Handler(ConfiguredModel(2, 2));
 
             handler.WriteConfiguration();
             handler.WriteEnabled();
@@ -125,12 +134,7 @@ namespace FeatureTouchAndDim.Tests
         [Fact]
         public void WriteOfVersion3UnlocksAndWritesTheMemoryBank()
         {
-            TouchAndDimViewModelData model = Model(3);
-            model.BrownOutLevel.Value = 3;
-            model.UseLastKnownLevel.Value = false;
-            model.IgnoreToggleLimits.Value = true;
-            model.FeatureEnabled = true;
-            FeatureDataHandlerBase handler = Handler(model);
+            FeatureDataHandlerBase handler = Handler(ConfiguredModel(3, 3));
 
             handler.WriteConfiguration();
             handler.WriteEnabled();
@@ -146,13 +150,7 @@ namespace FeatureTouchAndDim.Tests
         [InlineData(3, "BrownOutLevel=2 IgnoreToggleLimits=True Enabled=True")]
         public void SaveHoldsTheItemsOfTheVersion(int version, string expected)
         {
-            TouchAndDimViewModelData model = Model(version);
-            model.BrownOutLevel.Value = 2;
-            model.UseLastKnownLevel.Value = false;
-            model.IgnoreToggleLimits.Value = true;
-            model.FeatureEnabled = true;
-
-            FeatureData data = ((IFileDataHandler)Handler(model)).GetFeatureData(true);
+            FeatureData data = ((IFileDataHandler)Handler(ConfiguredModel(version, 2))).GetFeatureData(true);
 
             Assert.Equal(version, data.FeatureVersion);
             Assert.Equal(expected, string.Join(" ", data.ItemData.Values.Select(item => $"{item.ItemName}={((DataTable)item.FeatureData).Rows[0][0]}")));
