@@ -45,19 +45,19 @@ namespace FeatureTouchAndDim {
             }
         }
         
-        internal static string PrimaryText {
+        internal static string BrownOutLevelText {
             get {
                 return ResourceManager.GetString(StringLookup.GetString(20970), resourceCulture);
             }
         }
         
-        internal static string SecondaryText {
+        internal static string IgnoreToggleLimitsText {
             get {
                 return ResourceManager.GetString(StringLookup.GetString(20743), resourceCulture);
             }
         }
         
-        internal static string TertiaryText {
+        internal static string UseLastKnownLevelText {
             get {
                 return ResourceManager.GetString(StringLookup.GetString(20825), resourceCulture);
             }

@@ -87,9 +87,9 @@ namespace FeatureTouchAndDim
         {
             Dictionary<string, Parameter> parameters = new Dictionary<string, Parameter>
             {
-                { ParameterNames.BrownOutLevelParameter, new Parameter<int>(ParameterNames.BrownOutLevelParameter, Strings.PrimaryText) { Unit = FeatureGenericStrings.ViewModel_Percentage } },
-                { ParameterNames.UseLastKnownLevelParameter, new Parameter<bool>(ParameterNames.UseLastKnownLevelParameter, Strings.TertiaryText) },
-                { ParameterNames.IgnoreToggleLimitsParameter, new Parameter<bool>(ParameterNames.IgnoreToggleLimitsParameter, Strings.SecondaryText) }
+                { ParameterNames.BrownOutLevelParameter, new Parameter<int>(ParameterNames.BrownOutLevelParameter, Strings.BrownOutLevelText) { Unit = FeatureGenericStrings.ViewModel_Percentage } },
+                { ParameterNames.UseLastKnownLevelParameter, new Parameter<bool>(ParameterNames.UseLastKnownLevelParameter, Strings.UseLastKnownLevelText) },
+                { ParameterNames.IgnoreToggleLimitsParameter, new Parameter<bool>(ParameterNames.IgnoreToggleLimitsParameter, Strings.IgnoreToggleLimitsText) }
             };
 
             Parameters = parameters;
