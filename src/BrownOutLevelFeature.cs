@@ -23,7 +23,7 @@ internal class BrownOutLevelFeature : TouchAndDimScript
 
     }
 
-    protected override void OnBrownOutRead(NetworkNode node)
+    protected override void ReadBrownOutLevel(NetworkNode node)
     {
         ReadMemoryBank(FEATURE_MB, BROWN_OUT_LEVEL_ADDR, 0x01, OnBrownOutLevelRead, node);
     }

@@ -19,7 +19,7 @@ abstract class TouchAndDimScript : FeatureScript
     /// <summary>
     /// Read the brown out level from the node
     /// </summary>
-    protected abstract void OnBrownOutRead(NetworkNode node);
+    protected abstract void ReadBrownOutLevel(NetworkNode node);
 
     /// <summary>
     /// Write the brown out level to the node
@@ -40,7 +40,7 @@ abstract class TouchAndDimScript : FeatureScript
         // Cleared before each request so the received value lands in row 0 for the data handler to
         // read.
         FeatureData[FeatureSet.TouchAndDim.BrownOutLevel].Clear();
-        QueueAction(delegate() { OnBrownOutRead(node); }, FeatureSet.TouchAndDim.BrownOutLevel, ReadWriteStatus.DataRequest, node);
+        QueueAction(delegate() { ReadBrownOutLevel(node); }, FeatureSet.TouchAndDim.BrownOutLevel, ReadWriteStatus.DataRequest, node);
     }
 
     internal void QueueBrownOutWrite(int brownOutLevel, NetworkNode node)
