@@ -17,13 +17,13 @@ internal static class FeatureViewModelValidator
             throw new ArgumentException(FeatureGenerics.FeatureGenericStrings.Validator_ViewModelIsNull);
         }
 
-        TouchAndDimViewModelData autoViewModel = model as TouchAndDimViewModelData;
-        if (autoViewModel == null)
+        TouchAndDimViewModelData touchAndDimModel = model as TouchAndDimViewModelData;
+        if (touchAndDimModel == null)
         {
             throw new InvalidCastException(string.Format(FeatureGenerics.FeatureGenericStrings.Validator_ViewModelTypeIncorrect, model.FeatureId));
         }
 
-        ApplyViewModel(autoViewModel);
+        ApplyViewModel(touchAndDimModel);
     }
 
     /// <summary>

@@ -83,8 +83,8 @@ class TouchAndDimDataHandler : FeatureDataHandlerBase, IFileDataHandler
                     DataTable runningFeatureFlag = new DataTable();
                     DataColumn runningFeatureFlagColumn = runningFeatureFlag.Columns.Add(FeatureSet.TouchAndDim.Enabled, typeof(bool));
                     runningFeatureFlag.Rows.Add(Model.FeatureEnabled);
-                    FeatureItemData brownOutToggleData = new FeatureItemData() { ItemName = FeatureSet.TouchAndDim.Enabled, FeatureData = runningFeatureFlag };
-                    data.ItemData.Add(brownOutToggleData.ItemName, brownOutToggleData);
+                    FeatureItemData runningFeatureFlagData = new FeatureItemData() { ItemName = FeatureSet.TouchAndDim.Enabled, FeatureData = runningFeatureFlag };
+                    data.ItemData.Add(runningFeatureFlagData.ItemName, runningFeatureFlagData);
                 }
             }
             return data;
@@ -124,7 +124,7 @@ class TouchAndDimDataHandler : FeatureDataHandlerBase, IFileDataHandler
         TouchAndDimViewModelData newFeature = this.Model.Clone() as TouchAndDimViewModelData;
         // Even after conversion, the items that the model version needs must be present, because
         // the reads below index them directly.
-        if (!(ConvertOldVersionsIfApplicable(data, newFeature)))
+        if (!(HasItemsOfModelVersion(data, newFeature)))
         {
             return null;
         }
@@ -153,8 +153,8 @@ class TouchAndDimDataHandler : FeatureDataHandlerBase, IFileDataHandler
             if (newFeature.FeatureVersion > 1)
             {
                 DataTable brownOutToggleTable = (data.ItemData[FeatureSet.TouchAndDim.IgnoreToggleLimits].FeatureData as DataTable);
-                bool ignoreToggleConfigLevel = (bool)brownOutToggleTable.Rows[0][FeatureSet.TouchAndDim.IgnoreToggleLimits];
-                newFeature.IgnoreToggleLimits.Value = ignoreToggleConfigLevel;
+                bool configIgnoreToggleLimits = (bool)brownOutToggleTable.Rows[0][FeatureSet.TouchAndDim.IgnoreToggleLimits];
+                newFeature.IgnoreToggleLimits.Value = configIgnoreToggleLimits;
             }
         }
         newFeature.Validate();
@@ -290,7 +290,7 @@ class TouchAndDimDataHandler : FeatureDataHandlerBase, IFileDataHandler
     /// Checks that the items required by the model's version exist, not the version stored in the
     /// data.
     /// </summary>
-    private bool ConvertOldVersionsIfApplicable(FeatureData data,TouchAndDimViewModelData tempModelData)
+    private bool HasItemsOfModelVersion(FeatureData data,TouchAndDimViewModelData tempModelData)
     {
        if (tempModelData.FeatureVersion > 1)
        {
