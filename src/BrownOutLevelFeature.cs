@@ -50,6 +50,6 @@ internal class BrownOutLevelFeature : TouchAndDimScript
     /// </summary>
     protected void OnBrownOutLevelRead(CommLayerInterface.CommunicationMessage message)
     {
-        CacheBrownOutValue((int) message.Data[0]);
+        CacheBrownOutValue(message.Data[0]);
     }
 }

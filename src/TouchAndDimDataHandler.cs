@@ -43,7 +43,7 @@ class TouchAndDimDataHandler : FeatureDataHandlerBase, IFileDataHandler
     /// </summary>
     public bool IsDataValidForSaving()
     {
-        return (Model).IsValid;
+        return Model.IsValid;
     }
 
     /// <summary>
@@ -62,7 +62,7 @@ class TouchAndDimDataHandler : FeatureDataHandlerBase, IFileDataHandler
             if (allowSaving)
             {
                 DataTable settings = new DataTable();
-                DataColumn brownOutColumn = settings.Columns.Add(FeatureSet.TouchAndDim.BrownOutLevel, typeof(int));
+                settings.Columns.Add(FeatureSet.TouchAndDim.BrownOutLevel, typeof(int));
                 // When UseLastKnownLevel is set, the sentinel 4 is saved in place of the level, so
                 // a stored BrownOutLevel of 2 is lost in the file.
                 settings.Rows.Add(Model.UseLastKnownLevel.Value ? LastKnownBrownOutLevel : Model.BrownOutLevel.Value);
@@ -73,7 +73,7 @@ class TouchAndDimDataHandler : FeatureDataHandlerBase, IFileDataHandler
                 if (this.Model.FeatureVersion > 1)
                 {
                     DataTable brownOutToggleTable = new DataTable();
-                    DataColumn brownOutToggleColumn = brownOutToggleTable.Columns.Add(FeatureSet.TouchAndDim.IgnoreToggleLimits, typeof(bool));
+                    brownOutToggleTable.Columns.Add(FeatureSet.TouchAndDim.IgnoreToggleLimits, typeof(bool));
                     brownOutToggleTable.Rows.Add(Model.IgnoreToggleLimits.Value);
                     FeatureItemData brownOutToggleData = new FeatureItemData() { ItemName = FeatureSet.TouchAndDim.IgnoreToggleLimits, FeatureData = brownOutToggleTable };
                     data.ItemData.Add(brownOutToggleData.ItemName, brownOutToggleData);
@@ -81,7 +81,7 @@ class TouchAndDimDataHandler : FeatureDataHandlerBase, IFileDataHandler
                 if (this.Model.FeatureVersion > 2)
                 {
                     DataTable runningFeatureFlag = new DataTable();
-                    DataColumn runningFeatureFlagColumn = runningFeatureFlag.Columns.Add(FeatureSet.TouchAndDim.Enabled, typeof(bool));
+                    runningFeatureFlag.Columns.Add(FeatureSet.TouchAndDim.Enabled, typeof(bool));
                     runningFeatureFlag.Rows.Add(Model.FeatureEnabled);
                     FeatureItemData runningFeatureFlagData = new FeatureItemData() { ItemName = FeatureSet.TouchAndDim.Enabled, FeatureData = runningFeatureFlag };
                     data.ItemData.Add(runningFeatureFlagData.ItemName, runningFeatureFlagData);
@@ -202,7 +202,7 @@ class TouchAndDimDataHandler : FeatureDataHandlerBase, IFileDataHandler
                 // when the last known level is chosen.
                 script.QueueBrownOutWrite((Model.UseLastKnownLevel.Value ?
                                         LastKnownBrownOutLevel :
-                                        (int)Model.BrownOutLevel.Value),
+                                        Model.BrownOutLevel.Value),
                                         this.WriteNode);
             }, FeatureSet.TouchAndDim.BrownOutLevel);
         if (touchAndDimScriptV2 != null)

@@ -31,7 +31,7 @@ abstract class TouchAndDimScript : FeatureScript
     {
         // Registers the single-column format table that GetData returns for BrownOutLevel.
         DataTable brownOutLevelFormatTable = new DataTable(FeatureSet.TouchAndDim.BrownOutLevel);
-        DataColumn brownOutLevelColumn = brownOutLevelFormatTable.Columns.Add(FeatureSet.TouchAndDim.BrownOutLevel, typeof(int));
+        brownOutLevelFormatTable.Columns.Add(FeatureSet.TouchAndDim.BrownOutLevel, typeof(int));
         FeatureData.Add(FeatureSet.TouchAndDim.BrownOutLevel, brownOutLevelFormatTable);
     }
 
