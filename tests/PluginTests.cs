@@ -14,7 +14,7 @@ using Xunit;
 namespace FeatureTouchAndDim.Tests
 {
     /// <summary>
-    /// Every job through the plug-in as the host joins it, on the stand-in bus.
+    /// Everything the plug-in does, called as the host calls it, on the stand-in bus.
     /// </summary>
     public class PluginTests
     {
